@@ -2,6 +2,7 @@ using Midas;
 using KactusDiscovery;
 using KNmMovtoBD.ServiceReference;
 using System;
+using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 
@@ -59,13 +60,15 @@ namespace KNmMovtoBD
         #region IAppServer Members
 
         /// <summary>
-        /// On a channel or timeout failure, the update is sent once more on a fresh channel after a
-        /// new login. A failure during that retry is not caught and reaches the caller as the raw
-        /// exception.
+        /// On a channel failure, or a timeout that comes before the operation timeout has run out,
+        /// the update is sent once more on a fresh channel after a new login. A timeout after the
+        /// whole operation timeout is not retried, since the server may still apply the update. A
+        /// failure during that retry is not caught and reaches the caller as the raw exception.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
             object result;
+            var sent = Stopwatch.StartNew();
             try
             {
                 result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -83,8 +86,10 @@ namespace KNmMovtoBD
                 result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return result == null ? DBNull.Value : result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException te)
             {
+                if (sent.Elapsed >= ((IContextChannel)com).OperationTimeout)
+                    throw new COMException(te.GetType().FullName + Message);
                 InicializaServer();
                 result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return result == null ? DBNull.Value : result;
@@ -551,8 +556,9 @@ namespace KNmMovtoBD
         }
 
         /// <summary>
-        /// Like AS_ApplyUpdates, a channel or timeout failure triggers one new login and one retry.
-        /// The input is cast again for the retry, and an error during the retry is not caught.
+        /// Like AS_ApplyUpdates, a channel failure or an early timeout triggers one new login and
+        /// one retry, and a timeout after the whole operation timeout is not retried. The input is
+        /// cast again for the retry, and an error during the retry is not caught.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -563,6 +569,7 @@ namespace KNmMovtoBD
             int result2;
             object[] pDataIntIN3, pdataIntOUT3;
             int result3;
+            var sent = Stopwatch.StartNew();
             try
             {
                 pDataIntIN = (object[])pDataIN;
@@ -582,8 +589,10 @@ namespace KNmMovtoBD
                 pDataOUT = pdataIntOUT2;
                 return result2;
             }
-            catch (TimeoutException)
+            catch (TimeoutException te)
             {
+                if (sent.Elapsed >= ((IContextChannel)com).OperationTimeout)
+                    throw new COMException(te.GetType().FullName + "  " + Message);
                 InicializaServer();
                 pDataIntIN3 = (object[])pDataIN;
                 result3 = com.EjecutarSQL(pDataIntIN3, out pdataIntOUT3, out pStError);
@@ -597,14 +606,16 @@ namespace KNmMovtoBD
         }
 
         /// <summary>
-        /// Builds a new channel from the two values and replaces com. The old channel is neither
-        /// closed nor aborted here. The values are kept for automatic re-login.
+        /// Builds a new channel from the two values and replaces com, after aborting the old one.
+        /// The values are kept for automatic re-login.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA=valueA;
             g_valueB=valueB;
             var discovery = new ServiceWrapper<IKNmMovtoWCF>(valueA, valueB);
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com  = discovery.Channel;
         }
 

@@ -1,6 +1,8 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace KNmMovtoBD.Tests
@@ -29,6 +31,9 @@ namespace KNmMovtoBD.Tests
         public void Dispose()
         {
             server.Dispose();
+            // Mono's listener drops a connection that comes while it still closes a session, so the
+            // next test connects only once that is done.
+            Thread.Sleep(500);
         }
 
         internal static object Apply(KNmMovto server, string provider, string rows)
@@ -213,6 +218,41 @@ namespace KNmMovtoBD.Tests
                 Assert.Equal(DBNull.Value, KNmMovtoTests.Apply(server, "EMP", "b1\nb2"));
                 object owner = null;
                 Assert.Equal(2, server.AS_GetParams("EMP", ref owner));
+            }
+        }
+
+        [Fact]
+        public async Task ApplyUpdatesAndEjecutarSQL_AreNotSentAgainAfterTheSendTimeout()
+        {
+            using (var standIn = new StandIn())
+            using (var server = new KNmMovto())
+            using (var sql = new KNmMovto())
+            using (var check = new KNmMovto())
+            {
+                object login;
+                string error;
+                foreach (var client in new[] { server, sql, check })
+                {
+                    client.Set_Appserver("127.0.0.1", standIn.Port);
+                    client.ProgramLogin(new object[] { "ana", "secret" }, out login, out error);
+                }
+                // Paused past the send timeout (1 min), the stand-in gets both calls only once it
+                // resumes, and takes a moment to read them.
+                standIn.Signal("STOP", 0).WaitForExit();
+                var resume = standIn.Signal("CONT", 80);
+                var execute = Task.Factory.StartNew(() => Assert.Throws<COMException>(() =>
+                {
+                    object output;
+                    sql.EjecutarSQL(new object[] { "INSERT INTO T VALUES (1)" }, out output, out error);
+                }), TaskCreationOptions.LongRunning);
+                Assert.Throws<COMException>(() => KNmMovtoTests.Apply(server, "EMP", "a1"));
+                await execute;
+                resume.WaitForExit();
+                await Task.Delay(3000);
+
+                object owner = null;
+                Assert.Equal(1, check.AS_GetParams("EMP", ref owner));
+                Assert.Equal(1, check.AS_GetParams("SQL", ref owner));
             }
         }
     }

@@ -35,6 +35,15 @@ namespace KNmMovtoBD.Tests
             process.StandardOutput.ReadLine(); // the line it prints once it listens
         }
 
+        /// <summary>
+        /// Sends the stand-in a signal after some seconds, such as STOP to pause it and CONT to
+        /// resume it, from a shell of its own.
+        /// </summary>
+        public Process Signal(string name, int afterSeconds)
+        {
+            return Process.Start("sh", "-c \"sleep " + afterSeconds + "; kill -" + name + " " + process.Id + "\"");
+        }
+
         public void Dispose()
         {
             process.Kill();
