@@ -458,15 +458,15 @@ namespace KNmMovtoBD
         {
          
 
-            object[] IIpArrPrograma;
-            object[] IIpDataOUT;
+            object[] pArrProgramaInt;
+            object[] pDataIntOUT;
          
             try
             {
-                IIpArrPrograma = (object[])pArrPrograma;
+                pArrProgramaInt = (object[])pArrPrograma;
 
-                com.BuscarPathProgramaArreglo(IIpArrPrograma, pStParams, pStTipUsua, pStCodUsua, out IIpDataOUT);
-                pDataOUT = IIpDataOUT;
+                com.BuscarPathProgramaArreglo(pArrProgramaInt, pStParams, pStTipUsua, pStCodUsua, out pDataIntOUT);
+                pDataOUT = pDataIntOUT;
 
             }
             catch (FaultException e)
@@ -491,15 +491,15 @@ namespace KNmMovtoBD
 
         public Int32 GenerarRMT(object pDataIN)
         {
-            object[] iIpDataIN;
+            object[] pDataIntIN;
             Int32 result;
 
             try
             {
-                iIpDataIN = (object[])pDataIN;
+                pDataIntIN = (object[])pDataIN;
 
 
-                result=com.GenerarRMT(iIpDataIN);
+                result=com.GenerarRMT(pDataIntIN);
 
                 return result;
 
