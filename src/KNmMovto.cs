@@ -492,16 +492,13 @@ namespace KNmMovtoBD
         public Int32 GenerarRMT(object pDataIN)
         {
             object[] pDataIntIN;
-            Int32 result;
 
             try
             {
                 pDataIntIN = (object[])pDataIN;
 
 
-                result=com.GenerarRMT(pDataIntIN);
-
-                return result;
+                return com.GenerarRMT(pDataIntIN);
 
             }
             catch (FaultException e)
@@ -563,18 +560,14 @@ namespace KNmMovtoBD
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
 
-            object[] pDataIntIN, pdataIntOUT;
+            object[] pDataIntIN, pDataIntOUT;
             int result;
-            object[] pDataIntIN2, pdataIntOUT2;
-            int result2;
-            object[] pDataIntIN3, pdataIntOUT3;
-            int result3;
             var sent = Stopwatch.StartNew();
             try
             {
                 pDataIntIN = (object[])pDataIN;
-                result=com.EjecutarSQL(pDataIntIN, out pdataIntOUT, out pStError);
-                pDataOUT = pdataIntOUT;
+                result=com.EjecutarSQL(pDataIntIN, out pDataIntOUT, out pStError);
+                pDataOUT = pDataIntOUT;
                 return result;
             }
             catch (FaultException e)
@@ -584,20 +577,20 @@ namespace KNmMovtoBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                pDataIntIN2 = (object[])pDataIN;
-                result2 = com.EjecutarSQL(pDataIntIN2, out pdataIntOUT2, out pStError);
-                pDataOUT = pdataIntOUT2;
-                return result2;
+                pDataIntIN = (object[])pDataIN;
+                result = com.EjecutarSQL(pDataIntIN, out pDataIntOUT, out pStError);
+                pDataOUT = pDataIntOUT;
+                return result;
             }
             catch (TimeoutException te)
             {
                 if (sent.Elapsed >= ((IContextChannel)com).OperationTimeout)
                     throw new COMException(te.GetType().FullName + "  " + Message);
                 InicializaServer();
-                pDataIntIN3 = (object[])pDataIN;
-                result3 = com.EjecutarSQL(pDataIntIN3, out pdataIntOUT3, out pStError);
-                pDataOUT = pdataIntOUT3;
-                return result3;
+                pDataIntIN = (object[])pDataIN;
+                result = com.EjecutarSQL(pDataIntIN, out pDataIntOUT, out pStError);
+                pDataOUT = pDataIntOUT;
+                return result;
             }
             catch (Exception e)
             {
