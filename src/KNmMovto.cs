@@ -118,9 +118,7 @@ namespace KNmMovtoBD
                 Params = "";
             }
 
-            // The DBNull test cannot be true here, because DBNull was already replaced by an empty
-            // string above.
-            if ((Params is System.Object[]) && !(Params is System.DBNull))
+            if (Params is System.Object[])
                 paramArray = (object[])Params;
             else
             {
